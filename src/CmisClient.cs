@@ -98,10 +98,10 @@ namespace Belveza.ECM.CMIS
             if (string.IsNullOrWhiteSpace(m_options.EndpointUrl)) throw new InvalidOperationException("CMIS endpoint URL is required.");
             Dictionary<string, string> parameters = new Dictionary<string, string>();
             parameters[SessionParameter.BindingType] = BindingName(m_options.Binding);
-            // Web Services takes the endpoint as the repository service address, and any other
-            // binding treats it as the AtomPub URL.
+            // Web Services takes the endpoint as the repository, navigation and object service
+            // address, and any other binding treats it as the AtomPub URL.
             if (m_options.Binding == CmisBinding.WebServices)
-                parameters[SessionParameter.WebServicesRepositoryService] = m_options.EndpointUrl;
+                foreach (string service in new[] { SessionParameter.WebServicesRepositoryService, SessionParameter.WebServicesNavigationService, SessionParameter.WebServicesObjectService }) parameters[service] = m_options.EndpointUrl;
             else
                 parameters[SessionParameter.AtomPubUrl] = m_options.EndpointUrl;
             if (!string.IsNullOrWhiteSpace(m_options.RepositoryId)) parameters[SessionParameter.RepositoryId] = m_options.RepositoryId;

@@ -1,6 +1,4 @@
-// Stand-in for the DotCMIS client library and for a CMIS server, neither of which can be had here.
-// The endpoint URL (a file URL or an absolute path) names a local folder: each subfolder is a
-// repository whose Id is its name, and inside it folders are directories and documents are files.
+// Stand-in for the DotCMIS client library and for a CMIS server, neither of which can be had here: see README.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -16,6 +14,8 @@ namespace DotCMIS
         public const string BindingType = "binding";
         public const string AtomPubUrl = "atompub.url";
         public const string WebServicesRepositoryService = "webservices.repository";
+        public const string WebServicesNavigationService = "webservices.navigation";
+        public const string WebServicesObjectService = "webservices.object";
         public const string RepositoryId = "repository.id";
         public const string User = "user";
         public const string Password = "password";
@@ -115,17 +115,19 @@ namespace DotCMIS.Client.Impl
         {
             string key = parameters[SessionParameter.BindingType] == BindingType.WebServices ? SessionParameter.WebServicesRepositoryService : SessionParameter.AtomPubUrl;
             string endpoint = new Uri(parameters[key]).LocalPath;
-            return Directory.GetDirectories(endpoint).OrderBy(i => i, StringComparer.Ordinal).Select(i => (IRepository)new Repository(i)).ToList();
+            return Directory.GetDirectories(endpoint).OrderBy(i => i, StringComparer.Ordinal).Select(i => (IRepository)new Repository(i, key == SessionParameter.AtomPubUrl || parameters.ContainsKey(SessionParameter.WebServicesNavigationService) && parameters.ContainsKey(SessionParameter.WebServicesObjectService))).ToList();
         }
     }
 
     internal sealed class Repository : IRepository, ISession, IObjectFactory
     {
         private readonly string m_path;
+        private readonly bool m_foldersReachable;
 
-        public Repository(string path)
+        public Repository(string path, bool foldersReachable)
         {
             m_path = path;
+            m_foldersReachable = foldersReachable;
         }
 
         public string Id => Path.GetFileName(m_path);
@@ -138,6 +140,7 @@ namespace DotCMIS.Client.Impl
 
         public IFolder GetRootFolder()
         {
+            if (!m_foldersReachable) throw new ArgumentException("No navigation or object service address is given.");
             return new Folder(m_path);
         }
 

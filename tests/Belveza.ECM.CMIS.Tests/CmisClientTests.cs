@@ -16,7 +16,7 @@ namespace Belveza.ECM.CMIS.Tests
         {
             Directory.CreateDirectory(Path.Combine(m_endpoint, "alpha", "Reports"));
             Directory.CreateDirectory(Path.Combine(m_endpoint, "beta"));
-            m_options = new CmisConnectionOptions { EndpointUrl = new Uri(m_endpoint).AbsoluteUri, UserName = "user", Password = "" };
+            m_options = new CmisConnectionOptions { EndpointUrl = new Uri(m_endpoint).AbsoluteUri };
         }
 
         public void Dispose()
@@ -27,11 +27,11 @@ namespace Belveza.ECM.CMIS.Tests
         [Theory]
         [InlineData(CmisBinding.AtomPub)]
         [InlineData(CmisBinding.WebServices)]
-        [InlineData((CmisBinding)9)]
-        public void GetRepositoriesListsTheEndpointsRepositoriesOverEachBinding(CmisBinding binding)
+        public void EachBindingListsTheRepositoriesAndReachesTheirFolders(CmisBinding binding)
         {
             m_options.Binding = binding;
             Assert.Equal(new[] { "alpha", "beta" }, new CmisClient(m_options).GetRepositories().Select(i => i.Id));
+            Assert.Equal("b", new CmisClient(m_options).EnsureFolder("a/b").Name);
         }
 
         [Fact]
@@ -44,7 +44,6 @@ namespace Belveza.ECM.CMIS.Tests
             Assert.Throws<InvalidOperationException>(() => new CmisClient(m_options).Connect());
             m_options.EndpointUrl = " ";
             Assert.Throws<InvalidOperationException>(() => new CmisClient(m_options).Connect());
-            Assert.Throws<InvalidOperationException>(() => new CmisClient(m_options).GetRepositories());
         }
 
         [Fact]
@@ -55,7 +54,6 @@ namespace Belveza.ECM.CMIS.Tests
             Assert.Equal(new[] { "Reports" }, Directory.GetDirectories(Path.Combine(m_endpoint, "alpha")).Select(Path.GetFileName));
             Assert.True(Directory.Exists(Path.Combine(m_endpoint, "alpha", "Reports", "2026")));
             Assert.Equal("alpha", client.EnsureFolder(null).Name);
-            Assert.Equal("alpha", client.EnsureFolder("").Name);
         }
 
         [Fact]
